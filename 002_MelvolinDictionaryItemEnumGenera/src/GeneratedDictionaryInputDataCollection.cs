@@ -106,6 +106,20 @@ namespace Melvolin.DictionaryItemEnumGenerator
 		}
 	}
 
+	public class DictionaryItemGroup
+	{
+		public int Id { get; set; }
+		public string Code { get; set; }
+		public bool CustomItemAllowed { get; set; }
+		public bool ColorEditable { get; set; }
+		public string Name { get; set; }
+		public string Name1 { get; set; }
+		public string Name2 { get; set; }
+		public string Name3 { get; set; }
+		public string Name4 { get; set; }
+		public List<DictionaryItem> Items { get; set; } = new List<DictionaryItem>();
+	}
+
 	public class DictionaryItem
 	{
 		public int Id { get; set; }
