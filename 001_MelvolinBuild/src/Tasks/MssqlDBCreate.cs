@@ -31,13 +31,13 @@ namespace Melvolin.Build.Tasks
 
         public string ManualDbName { get; set; }
 
-        const string FunctionsDirectoryName = @"dbo\Functions";
+        const string FunctionsDirectoryName = @"dbo/Functions";
 
-        const string StoredProceduresDirectoryName = @"dbo\Stored procedures";
+        const string StoredProceduresDirectoryName = @"dbo/Stored procedures";
 
         const string DevStoredProceduresDirectoryName = @"dev";
 
-        const string MigrationDirectoryName = @"..\..\Migrations";
+        const string MigrationDirectoryName = @"../../Migrations";
         Server dbServer = null;
 
         public Server DbServer
