@@ -51,13 +51,13 @@ namespace Melvolin.ModelIdUpdater
 
         private void Update(IEnumerable<XElement> elements, Func<XElement, string> tagName, bool styleAlias)
         {
-            var list = elements.ToList();
-            var lastId = list.Select(e => GetId(e, tagName(e), styleAlias)).Where(id => id.HasValue).Select(id => id.Value).DefaultIfEmpty(0).Max();
+            var list = elements.Select(e => (Element: e, Tag: tagName(e))).Select(e => (e.Element, e.Tag, Id: GetId(e.Element, e.Tag, styleAlias))).ToList();
+            var lastId = list.Max(e => e.Id) ?? 0;
 
-            foreach (var element in list.Where(e => GetId(e, tagName(e), styleAlias) == null))
+            foreach (var (element, tag, _) in list.Where(e => e.Id == null))
             {
                 var id = (++lastId).ToString(CultureInfo.InvariantCulture);
-                var taggedValue = GetTaggedValue(element, tagName(element)) ?? AddTaggedValue(element, tagName(element));
+                var taggedValue = GetTaggedValue(element, tag) ?? AddTaggedValue(element, tag);
                 var value = taggedValue.Attribute("value").Value;
 
                 taggedValue.SetAttributeValue("value", !styleAlias ? id : value + (value.Length == 0 || value.EndsWith(";") ? "" : ";") + "alias=" + id + ";");
