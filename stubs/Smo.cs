@@ -46,14 +46,21 @@ namespace Microsoft.SqlServer.Management.Smo
             _server = server;
         }
 
-        public Database this[string name] => File.Exists(Path.Combine(_server.Folder, name + ".sql")) ? new Database(_server, name) : null;
+        public Database this[string name]
+        {
+            get
+            {
+                var database = new Database(_server, name);
+                return File.Exists(database.FilePath) ? database : null;
+            }
+        }
     }
 
     public sealed class Database
     {
         public Database(Server server, string name)
         {
-            File = Path.Combine(server.Folder, name + ".sql");
+            FilePath = Path.Combine(server.Folder, name + ".sql");
             Name = name;
         }
 
@@ -61,21 +68,21 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public string Collation { get; set; }
 
-        private string File { get; }
+        internal string FilePath { get; }
 
         public void Create()
         {
-            System.IO.File.WriteAllText(File, "-- CREATE DATABASE [" + Name + "] COLLATE " + Collation + "\n");
+            File.WriteAllText(FilePath, "-- CREATE DATABASE [" + Name + "] COLLATE " + Collation + "\n");
         }
 
         public void Drop()
         {
-            System.IO.File.Delete(File);
+            File.Delete(FilePath);
         }
 
         public void ExecuteNonQuery(string sqlCommand)
         {
-            System.IO.File.AppendAllText(File, sqlCommand + "\nGO\n");
+            File.AppendAllText(FilePath, sqlCommand + "\nGO\n");
         }
     }
 }

@@ -45,8 +45,9 @@ namespace Melvolin.Modeling.TextTemplating
         public bool LoadIncludeText(string requestFileName, out string content, out string location)
         {
             location = ResolvePath(requestFileName);
-            content = File.Exists(location) ? File.ReadAllText(location) : "";
-            return File.Exists(location);
+            var exists = File.Exists(location);
+            content = exists ? File.ReadAllText(location) : "";
+            return exists;
         }
 
         public void LogErrors(CompilerErrorCollection errors)
