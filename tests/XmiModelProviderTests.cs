@@ -40,6 +40,8 @@ namespace Melvolin.Tests
             Assert.Same(order, association.StartRole.Class);
             Assert.Equal(("items", "0..*", true, 32L), (association.EndRole.Name, association.EndRole.Multiplicity, association.EndRole.IsNavigable, association.EndRole.LocalId));
             Assert.Same(classes["OrderItem"], association.EndRole.Class);
+            Assert.Same(association.StartRole, order.Roles.Single());
+            Assert.Same(association.EndRole, classes["OrderItem"].Roles.Single());
 
             Assert.Contains(order.TagValues, t => t.Name == "Table" && t.Value == "T_ORDER");
             Assert.Contains(order.TagValues, t => t.Name == "Schema" && t.Value == "sales");

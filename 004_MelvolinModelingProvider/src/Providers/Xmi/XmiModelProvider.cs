@@ -142,6 +142,9 @@ namespace Melvolin.Modeling.Provider.Providers.Xmi
         #region Private Methods
         private void ResolveRoles(IAssociation association, XContainer associationElement)
         {
+            if (association.StartRole != null || association.EndRole != null)
+                return;
+
             var connection = associationElement.Element(_umlNs + "Association.connection");
             var roles = connection.Elements();
 
