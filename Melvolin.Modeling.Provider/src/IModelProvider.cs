@@ -1,5 +1,4 @@
 using Melvolin.Modeling.Provider.Classes;
-using System.ComponentModel.Design;
 
 namespace Melvolin.Modeling.Provider
 {

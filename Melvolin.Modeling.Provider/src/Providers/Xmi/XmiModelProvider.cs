@@ -38,22 +38,22 @@ namespace Melvolin.Modeling.Provider.Providers.Xmi
 
             ResolveMainModelElements(mainModelElements);
 
-            foreach(var pa in from pd in packageDocuments
-                              select pd.Root.Element("XMI.content").Element(_umlNs + "Model").Element(_umlNs + "Namespace.ownedElement") into ae
-                              where ae != null
-                              select ae)
+            foreach(var packageModelElements in from pd in packageDocuments
+                                                select pd.Root.Element("XMI.content").Element(_umlNs + "Model").Element(_umlNs + "Namespace.ownedElement") into ae
+                                                where ae != null
+                                                select ae)
             {
-                ResolveMainModelElements(pa);
+                ResolveMainModelElements(packageModelElements);
             }
 
             ResolveModelElements(mainModelElements);
 
-            foreach (var z in from pd in packageDocuments
-                              select pd.Root.Element("XMI.content").Element(_umlNs + "Model").Element(_umlNs + "Namespace.ownedElement") into ae
-                              where ae != null
-                              select ae)
+            foreach (var packageModelElements in from pd in packageDocuments
+                                                 select pd.Root.Element("XMI.content").Element(_umlNs + "Model").Element(_umlNs + "Namespace.ownedElement") into ae
+                                                 where ae != null
+                                                 select ae)
             {
-                ResolveModelElements(z);
+                ResolveModelElements(packageModelElements);
 
             }
 
@@ -235,7 +235,7 @@ namespace Melvolin.Modeling.Provider.Providers.Xmi
                 long localId;
 
                 if(!string.IsNullOrEmpty(data) && _alias.IsMatch(data) && long.TryParse(_alias.Match(data).Result("${alias}"), out localId))
-                    subClass.Generalization = new Provider.Classes.Identified(localId);
+                    subClass.Generalization = new Identified(localId);
 
                 subClass.SuperClass = superClass;
                 superClass.SubClasses.Add(subClass);
@@ -272,9 +272,9 @@ namespace Melvolin.Modeling.Provider.Providers.Xmi
                 {
                     id = FormatGuid(GetDescriptor(association, "associationclass"));
 
-                    var prodAssoc = _model.Packages.SelectMany(p => p.Classes).Single(c => c.GlobalId == id);
+                    var associationClass = _model.Packages.SelectMany(p => p.Classes).Single(c => c.GlobalId == id);
 
-                    assoc.AssociationClass = prodAssoc;
+                    assoc.AssociationClass = associationClass;
                 }
             }
         }
@@ -472,10 +472,10 @@ namespace Melvolin.Modeling.Provider.Providers.Xmi
             foreach (var attrib in content.Elements(_umlNs + "Attribute"))
             {
                 var data = attrib.Element(_umlNs + "Attribute.initialValue").Element(_umlNs + "Expression").Attribute("body");
-                var mAttrib = GetDescriptor(attrib, "style");
-                long mAttribId;
+                var style = GetDescriptor(attrib, "style");
+                long localId;
 
-                if(string.IsNullOrEmpty(mAttrib) || !long.TryParse(mAttrib, out mAttribId))
+                if(string.IsNullOrEmpty(style) || !long.TryParse(style, out localId))
                     continue;
 
                 parent.Attributes.Add(new AttributeElement
@@ -485,7 +485,7 @@ namespace Melvolin.Modeling.Provider.Providers.Xmi
                                               DefaultValue = data == null ? null : data.Value,
                                               Documentation = GetDescriptor(attrib, "description"),
                                               GlobalId = GetDescriptor(attrib, "ea_guid"),
-                                              LocalId = mAttribId,
+                                              LocalId = localId,
                                               Name = attrib.Attribute("name").Value,
                                               Stereotypes = GetStereoTypes(attrib),
                                               TagValues = GetTagValues(attrib),
