@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using Microsoft.VisualStudio.TextTemplating;
 using Melvolin.Modeling.TextTemplating;
-using Enumerable = System.Linq.Enumerable;
 
 namespace Melvolin.Modeling.Runtime
 {
@@ -33,7 +32,7 @@ namespace Melvolin.Modeling.Runtime
 
             var sourceFiles = new List<string>();
             Debug.Assert(inputs != null, "inputs != null");
-            foreach (var input in Enumerable.Where(inputs, input => !string.IsNullOrEmpty(input)))
+            foreach (var input in inputs.Where(input => !string.IsNullOrEmpty(input)))
             {
                 if (!File.Exists(input))
                     throw new ArgumentException("One of the files was not found (" + input + ")!", "inputs");

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using Microsoft.Build.Framework;
 using Melvolin.Modeling.Runtime;
-using ITaskItem = Microsoft.Build.Framework.ITaskItem;
 
 namespace Melvolin.Build.Tasks
 {

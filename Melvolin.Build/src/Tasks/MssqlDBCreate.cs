@@ -159,7 +159,7 @@ namespace Melvolin.Build.Tasks
             scriptList.AddRange(Directory.GetFiles(MssqlScriptDir, "create.data.*.sql", SearchOption.TopDirectoryOnly).ToList());
             scriptList.AddRange(Directory.GetFiles(MssqlScriptDir, "create.testdata.sql", SearchOption.TopDirectoryOnly).ToList());
             scriptList.AddRange(Directory.GetFiles(MssqlScriptDir, "create.testdata.*.sql", SearchOption.TopDirectoryOnly).ToList());
-            ExecureSqlScripts(scriptList);
+            ExecuteSqlScripts(scriptList);
 
             CreateDevStoredProcedures();
             CreateGlobalStoredProcedures();
@@ -171,7 +171,7 @@ namespace Melvolin.Build.Tasks
             scriptList.AddRange(Directory.GetFiles(MssqlScriptDir, "create.views.*.sql", SearchOption.TopDirectoryOnly).ToList());
             scriptList.AddRange(Directory.GetFiles(MssqlScriptDir, "create.auditlog.sql", SearchOption.TopDirectoryOnly).ToList());
             scriptList.AddRange(Directory.GetFiles(MssqlScriptDir, "create.auditlog.*.sql", SearchOption.TopDirectoryOnly).ToList());
-            ExecureSqlScripts(scriptList);
+            ExecuteSqlScripts(scriptList);
 
             CreateFunctions();
             CreateStoredProcedures();
@@ -223,7 +223,7 @@ namespace Melvolin.Build.Tasks
             }
         }
 
-        private void ExecureSqlScripts(List<string> scriptList)
+        private void ExecuteSqlScripts(List<string> scriptList)
         {
             bool foundError = false;
 
@@ -341,19 +341,19 @@ namespace Melvolin.Build.Tasks
 
             var functionsPath = Path.Combine(MssqlScriptDir, FunctionsDirectoryName);
 
-            string latestSortedFuntionsFile;
+            string latestSortedFunctionsFile;
             using (StreamReader sr = new StreamReader(Path.Combine(functionsPath, "FunctionOrder.txt"), System.Text.Encoding.UTF8))
             {
-                while ((latestSortedFuntionsFile = sr.ReadLine()) != null)
+                while ((latestSortedFunctionsFile = sr.ReadLine()) != null)
                 {
                     try
                     {
-                        LogMessage("Creating sorted functions ... " + latestSortedFuntionsFile);
-                        ExecuteScript(Path.Combine(functionsPath, latestSortedFuntionsFile));
+                        LogMessage("Creating sorted functions ... " + latestSortedFunctionsFile);
+                        ExecuteScript(Path.Combine(functionsPath, latestSortedFunctionsFile));
                     }
                     catch (Exception ex)
                     {
-                        LogMessage("Hibás függvény: " + latestSortedFuntionsFile + ", hibaüzenet: " + ex.Message);
+                        LogMessage("Hibás függvény: " + latestSortedFunctionsFile + ", hibaüzenet: " + ex.Message);
                         foundError = true;
                     }
                 }

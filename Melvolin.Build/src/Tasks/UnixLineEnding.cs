@@ -33,7 +33,7 @@ namespace Melvolin.Build.Tasks
                     {
                         var srcFile = File.ReadAllBytes(sourcecodeFile);
 
-                        var dstFile = System.Array.FindAll(srcFile, c => { return c != (char) 13; });
+                        var dstFile = System.Array.FindAll(srcFile, c => c != '\r');
 
                         File.WriteAllBytes(sourcecodeFile, dstFile);
                     }
