@@ -41,7 +41,7 @@ namespace Melvolin.DictionaryItemEnumGenerator
 					foreach (XElement innerDictionaryItemElement in element.Elements())
 					{
 						DictionaryItem dictionaryItem = new DictionaryItem();
-						string Id = innerDictionaryItemElement.Attribute("Id").Value;
+						string id = innerDictionaryItemElement.Attribute("Id").Value;
 						string enumName = innerDictionaryItemElement.Attribute("EnumName").Value;
 						dictionaryItem.DictionaryItemValues = new List<DictionaryItemValue>();
 
@@ -88,10 +88,10 @@ namespace Melvolin.DictionaryItemEnumGenerator
 						if (string.IsNullOrEmpty(enumName))
 							throw new ArgumentNullException(string.Format("{0}: hiányzik a Name", dictionaryItemGroup.Code));
 
-						if (string.IsNullOrEmpty(Id))
+						if (string.IsNullOrEmpty(id))
 							throw new ArgumentNullException(string.Format("{0}_{1}: hiányzik az Id", dictionaryItemGroup.Code, enumName));
 
-						dictionaryItem.Id = Convert.ToInt32(Id);
+						dictionaryItem.Id = Convert.ToInt32(id);
 						dictionaryItem.EnumName = enumName;					
 						dictionaryItemGroup.Items.Add(dictionaryItem);
 					}

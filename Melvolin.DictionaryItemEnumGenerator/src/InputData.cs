@@ -49,7 +49,7 @@ namespace Melvolin.DictionaryItemEnumGenerator
                 var str = Encoding.UTF8.GetString(b);
                 var rows = str.Split('\n');
 
-                foreach (InputData item in rows.Select(row => new { row, row2 = row.TrimEnd('\r', '\n') }).Where(d => d.row.IndexOf(";", StringComparison.Ordinal) > -1).Select(d => d.row2.Split(';')).Select(values => new InputData()
+                foreach (InputData item in rows.Where(row => row.IndexOf(";", StringComparison.Ordinal) > -1).Select(row => row.TrimEnd('\r', '\n').Split(';')).Select(values => new InputData()
                 {
                     DictionaryItemGroupName = values[0],
                     TableName = values[1],

@@ -11,7 +11,7 @@ namespace Melvolin.DictionaryItemEnumGenerator
                 if (args == null || args.Length < 4) Usage();
                 else
                 {
-                    Melvolin.DictionaryItemEnumGenerator.Generator.GenerateConsole(args[0], args[1], args[2], args[3]);
+                    Generator.GenerateConsole(args[0], args[1], args[2], args[3]);
 
                     Console.WriteLine("Done.");
                 }
